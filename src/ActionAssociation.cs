@@ -17,7 +17,7 @@ namespace torneTec.EIF.Action
             this.Source = Source;
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             ValueType Value = this.Source.GetValue(iFunctionProcessor, Flags);
             this.Sink.SetValue(iFunctionProcessor, Value, Flags);

@@ -46,18 +46,18 @@ namespace torneTec.EIF.Action
 			}
 		}
 
-		public virtual ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+		public virtual ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
 		{
 			throw new NotImplementedException();
 		}
 
-		public virtual bool Process(IFunctionProcessor iFunctionProcessor, Container Flags)
+		public virtual bool Process(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
 		{
 			// The cast throws if the value type defines no bool conversion for the result.
 			return (bool)this.GetValue(iFunctionProcessor, Flags);
 		}
 
-		public virtual bool SetValue(IFunctionProcessor iFunctionProcessor, ValueType Value, Container Flags)
+		public virtual bool SetValue(IFunctionProcessor iFunctionProcessor, ValueType Value, Container.Container Flags)
 		{
 			throw new NotImplementedException();
 		}

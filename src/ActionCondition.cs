@@ -19,7 +19,7 @@ namespace torneTec.EIF.Action
             this.ConditionFalse = ConditionFalse;
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             ValueType Selector = Condition.GetValue(iFunctionProcessor, Flags);
 

@@ -186,7 +186,7 @@ namespace torneTec.EIF.Action
 			}
 		}
 
-		public static ValueType GetValue(IFunctionProcessor iFunctionProcessor, string Action, Container Flags)
+		public static ValueType GetValue(IFunctionProcessor iFunctionProcessor, string Action, Container.Container Flags)
 		{
 			ActionBase<T> ac = GetAction(Action);
 			return ac.GetValue(iFunctionProcessor, Flags);
@@ -203,7 +203,7 @@ namespace torneTec.EIF.Action
 		/// Evaluates the statements in order and returns the result of the last one. An empty list
 		/// gives ValueType.Invalid.
 		/// </summary>
-		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
 		{
 			ValueType result = ValueType.Invalid;
 
@@ -221,7 +221,7 @@ namespace torneTec.EIF.Action
 		/// <summary>
 		/// Passes the value to every child and reports false if any child refuses it.
 		/// </summary>
-		public override bool SetValue(IFunctionProcessor iFunctionProcessor, ValueType Value, Container Flags)
+		public override bool SetValue(IFunctionProcessor iFunctionProcessor, ValueType Value, Container.Container Flags)
 		{
 			bool result = true;
 

@@ -31,7 +31,7 @@ namespace torneTec.EIF.Action
         /// processor's acceptance, and the parameter values are passed whether or not they are
         /// valid.
         /// </summary>
-        public override bool SetValue(IFunctionProcessor iFunctionProcessor, ValueType Value, Container Flags)
+        public override bool SetValue(IFunctionProcessor iFunctionProcessor, ValueType Value, Container.Container Flags)
         {
             System.Collections.Generic.List<ValueType> ValueParameter = new System.Collections.Generic.List<ValueType>();
             if (0 < Parameter.Count)
@@ -45,7 +45,7 @@ namespace torneTec.EIF.Action
             return iFunctionProcessor.Write(iFunctionProcessor, Name, ValueParameter.ToList(), Value, Flags);
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             ValueType Value = ValueType.Invalid;
 

@@ -18,7 +18,7 @@ namespace torneTec.EIF.Action
             this.Expression2 = Expression2;
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             // Once cached, the operands are never evaluated again, so any side effects they have,
             // such as function reads, happen only on the first call.
@@ -82,7 +82,7 @@ namespace torneTec.EIF.Action
             this.Expression2 = Expression2;
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             if (null != this.Value)
             {
@@ -137,7 +137,7 @@ namespace torneTec.EIF.Action
             this.Expression2 = Expression2;
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             if (null != this.Value)
             {
@@ -193,7 +193,7 @@ namespace torneTec.EIF.Action
             this.Expression2 = Expression2;
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             if (null != this.Value)
             {
@@ -246,7 +246,7 @@ namespace torneTec.EIF.Action
             this.Expression2 = Expression2;
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             if (null != this.Value)
             {

@@ -22,7 +22,7 @@ namespace torneTec.EIF.Action
 		/// The cached result is kept only when it is valid and constant. Later calls then skip
 		/// evaluating both subtrees.
 		/// </summary>
-		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
 		{
 			if (null != Value)
 				return this.Value;
@@ -107,7 +107,7 @@ namespace torneTec.EIF.Action
 		/// <summary>
 		/// Same caching rule as ActionOperation: only a valid constant sum is stored.
 		/// </summary>
-		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
 		{
 			if (null != Value)
 				return this.Value;
@@ -161,7 +161,7 @@ namespace torneTec.EIF.Action
 		/// <summary>
 		/// Same caching rule as ActionOperation: only a valid constant difference is stored.
 		/// </summary>
-		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
 		{
 			if (null != this.Value)
 				return this.Value;

@@ -36,7 +36,7 @@ namespace torneTec.EIF.Action
             }
         }
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container Flags)
+        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             return Value;
         }

@@ -6,8 +6,8 @@ namespace torneTec.EIF.Action
 {
     public interface IFunctionProcessor
     {
-        bool Write(IFunctionProcessor iFunctionProcessor, string Name, IList<System.ValueType> Parameter, ValueType Value, Container.Container Flags);
-        bool Read(IFunctionProcessor iFunctionProcessor, string Name, IList<System.ValueType> Parameter, out ValueType Value, Container.Container Flags);
+        bool Write(IFunctionProcessor iFunctionProcessor, string Name, IList<ValueType> Parameter, ValueType Value, Container.Container Flags);
+        bool Read(IFunctionProcessor iFunctionProcessor, string Name, IList<ValueType> Parameter, out ValueType Value, Container.Container Flags);
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ namespace torneTec.EIF.Action
             this.iFunctionProcessorList = FunctionProcessorList;
         }
 
-        public override bool Write(IFunctionProcessor iFunctionProcessor, string Name, System.Collections.Generic.IList<ValueType> Parameter, ValueType Value, Container Flags)
+        public override bool Write(IFunctionProcessor iFunctionProcessor, string Name, System.Collections.Generic.IList<ValueType> Parameter, ValueType Value, Container.Container Flags)
         {
             if (true == iFunctionProcessorReference.ContainsKey(Name))
             {
@@ -53,7 +53,7 @@ namespace torneTec.EIF.Action
             return false;
         }
 
-        public override bool Read(IFunctionProcessor iFunctionProcessor, string Name, System.Collections.Generic.IList<ValueType> Parameter, out ValueType Value, Container Flags)
+        public override bool Read(IFunctionProcessor iFunctionProcessor, string Name, System.Collections.Generic.IList<ValueType> Parameter, out ValueType Value, Container.Container Flags)
         {
             if (true == iFunctionProcessorReference.ContainsKey(Name))
             {

@@ -3,8 +3,6 @@ using System;
 using torneTec.EIF;
 using torneTec.EIF.Action;
 using torneTec.EIF.Container;
-using torneTec.EIF.Container.Flags;
-using torneTec.EIF.Container.Types;
 
 
 

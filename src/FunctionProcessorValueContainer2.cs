@@ -223,7 +223,7 @@ namespace torneTec.EIF.Action
                 }
                 return true;
             }
-            else if (Action.actionType.group == action.ActionType )
+            else if (Action.actionType.action == action.ActionType )
             {
                 foreach (Action actionNext in action.Slaves)
                 {
@@ -235,7 +235,7 @@ namespace torneTec.EIF.Action
                 return isSuccessfull;
             }
 
-            // Statement types other than function, assignment or group make registration fail.
+            // Statement types other than function, assignment or statement list make registration fail.
             return false;
         }
 
