@@ -86,7 +86,7 @@ namespace torneTec.EIF.Action
         };
 
         static Regex regexNumber = new Regex(@"^[0-9]*$", RegexOptions.Compiled);
-        static Regex regexFunctionParam = new Regex(@"^ *(.*) *\[(.*)\] *$", RegexOptions.Compiled);
+        static Regex regexFunctionParam = new Regex(@"^ *(.*?) *\[(.*)\] *$", RegexOptions.Compiled);
         /// <summary>
         /// These characters end an operand during scanning. ':' is absent, so the else part of a
         /// condition is found only through the '?' handling in GetRIndex.
@@ -585,7 +585,7 @@ namespace torneTec.EIF.Action
                     val = ActionString.Substring(lidx, cidx).Trim();
                     if ("" != val)
                     {
-                        actionList.Add(new Action(val, opl[i]));
+                        actionList.Add(new Action(val, opl[i - 1]));
                     }
                 }
                 lop = opl.Last();

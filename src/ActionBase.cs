@@ -458,7 +458,7 @@ namespace torneTec.EIF.Action
 					}
 				}
 
-				// Skips over "(...)", "[...]" and "? ... : ... ;" so operators inside them are not
+				// Skips over "(...)", "[...]" and "? ... : ... ;" (or ",") so operators inside them are not
 				// seen at this level. A multi-character operator that was rejected is stepped over
 				// whole.
 				switch (actionTail[0])
@@ -470,7 +470,7 @@ namespace torneTec.EIF.Action
 						// do not search deeper if not found
 						if (':' == separator)
 						{
-							index = GetRIndex(action, index, ";", out separator);
+							index = GetRIndex(action, index, ";,", out separator);
 						}
 						break;
 					}

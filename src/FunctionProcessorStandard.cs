@@ -127,8 +127,8 @@ namespace torneTec.EIF.Action
 
 			while (bit > 0)
 			{
-				retVal = value & mask;
 				retVal <<= 1;
+				retVal = retVal | (value & mask);
 				value >>= 1;
 				bit--;
 			}

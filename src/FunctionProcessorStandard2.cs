@@ -124,10 +124,9 @@ namespace torneTec.EIF.Action
                 bitTo = bitFrom;
                 bitFrom = hold;
             }
-            // The mask is a uint, so at most the low 32 bits are ever returned.
             uint NoOfBits = (uint)(bitTo - bitFrom +1);
 
-            uint Mask = 0;
+            long Mask = 0;
             uint Shift = 0;
             for (Shift = 0; Shift < NoOfBits; Shift++)
             {

@@ -53,9 +53,9 @@ namespace torneTec.EIF.Action
                 }
                 if (Global)
                 {
-                    // This restore is overwritten on the next line, so after a reset a global
-                    // reads as unset like any local.
-                    ValueAction = ValueActionInit;
+                    // A global gets its init action back; one with none stays unset.
+                    Set(ValueActionInit);
+                    return;
                 }
                 Valid = false;
                 ValueAction = null;
@@ -307,13 +307,16 @@ namespace torneTec.EIF.Action
             {
                 Identifier += "[";
                 string delimiter = "";
+                List<Action> Parameters = new List<Action>();
                 foreach (Action actionSlave in action.Slaves)
                 {
-                    Identifier = Identifier + delimiter + actionSlave.GetValue(iFunctionProcessor, flags).ToString();
+                    Action Parameter = actionSlave.GetAction(iFunctionProcessor, flags);
+                    Parameters.Add(Parameter);
+                    Identifier = Identifier + delimiter + Parameter.Value.ToString();
                     delimiter = ",";
                 }
 
-                if (false == FunctionProcessor.CheckParams(action.Slaves))
+                if (false == FunctionProcessor.CheckParams(Parameters))
                 {
                     return null;
                 }

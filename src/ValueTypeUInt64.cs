@@ -65,16 +65,14 @@ namespace torneTec.EIF.Action
         {
             ValueTypeUInt64 tmp = (ValueTypeUInt64)Value1;
 
-            // The assignment also writes the new number into the operand itself, so ++ and --
-            // change Value1 as well as returning a new value.
-            return new ValueTypeUInt64(tmp, tmp.Value_ = tmp.Value_ + 1);
+            return new ValueTypeUInt64(tmp, tmp.Value_ + 1);
         }
 
         protected override ValueType Decrement(ValueType Value1)
         {
             ValueTypeUInt64 tmp = (ValueTypeUInt64)Value1;
 
-            return new ValueTypeUInt64(tmp, tmp.Value_ = tmp.Value_ - 1);
+            return new ValueTypeUInt64(tmp, tmp.Value_ - 1);
         }
 
         /// <summary>
