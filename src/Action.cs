@@ -72,12 +72,12 @@ namespace torneTec.EIF.Action
             new opPrio("!=", 40, true, false), 
             new opPrio("<", 60, false, false),
             new opPrio(">", 60, false, false),
-            new opPrio("?", 60, false, false),
+            new opPrio("?", 70, false, false),
 
             new opPrio("&", 80, true, false),
             new opPrio("|", 100, true, false),
             new opPrio("*", 120, true, false),
-            new opPrio("/", 140, false, false),
+            new opPrio("/", 120, false, false),
             new opPrio("+", 160, true, false),
             new opPrio("-", 160, true, false),
             new opPrio("=", 65500, false, true),
@@ -248,11 +248,11 @@ namespace torneTec.EIF.Action
                     
                 case actionType.assignment:
                     string asss = "";
-                    // Slaves come in target/value pairs here. An odd count makes Slaves[i + 1] go
-                    // out of range.
-                    for (int i = 0; i < Slaves.Count; i+=2)
+                    // Every target is followed by "=" and the value comes last, so "a = b = 3"
+                    // gives "a= b= 3".
+                    for (int i = 0; i < Slaves.Count; i++)
                     {
-                        asss += " " + Slaves[i].GetActionString() + "= " + Slaves[i + 1].GetActionString();
+                        asss += " " + Slaves[i].GetActionString() + ((i < Slaves.Count - 1) ? "=" : "");
                     }
                     return asss.Trim();
 
@@ -274,7 +274,9 @@ namespace torneTec.EIF.Action
                             u = " ";
                             v = " ";
                         }
-                        if (null != slave.Operator)
+                        // The first operand carries the operator that joins this node to its
+                        // parent, which the parent writes already.
+                        if (null != slave.Operator && Slaves[0] != slave)
                             arg += " " + slave.Operator.op + " " + u + slave.GetActionString() + v;
                         else
                             arg += " " + u + slave.GetActionString() + v;
@@ -529,11 +531,12 @@ namespace torneTec.EIF.Action
                     case '?':
                         // A '?' followed by ':' is jumped over as a whole. The scan resumes after
                         // the else operand, so a nested conditional is not split on its own
-                        // operators.
+                        // operators. The else operand also ends at the caller's separators, such as
+                        // the ')' that closes the conditional.
                         int t = GetRIndex(action, i + 1, SeparatorDefault + ":", out separator);
                         if (separator == ':')
                         {
-                            i = GetRIndex(action, t + 1, SeparatorDefault, out separator);
+                            i = GetRIndex(action, t + 1, SeparatorDefault + separators, out separator);
                         }
                         else
                         {
@@ -843,10 +846,10 @@ namespace torneTec.EIF.Action
                         bool valid = true;
                         List<Action> actionList2 = new List<Action>();
                         // Targets are written right to left through pairs, so "a=b=3" evaluates
-                        // "b", writes it to "a", then evaluates "3" and writes it to "b". The
+                        // "3" and writes it to "b", then evaluates "b" and writes it to "a". The
                         // result is the last value.
                         actionList2.Add(Slaves[0]);
-                        for (i = 0; i < Slaves.Count - 1; i++)
+                        for (i = Slaves.Count - 2; 0 <= i; i--)
                         {
                             if (!Slaves[i + 1].ProcessAction(functionProcessor, flags, out actionResult))
                             {
@@ -907,10 +910,14 @@ namespace torneTec.EIF.Action
                             }
                         }
                     }
-                    // With an unknown operand, a partial tree is returned. Its last valid run is
-                    // not re-added when no failure follows it.
+                    // With an unknown operand, a partial tree is returned. A valid run after the
+                    // last failure is added as one folded value too.
                     if (0 < actionList3.Count)
                     {
+                        if (r1)
+                        {
+                            actionList3.Add(new Action(TempVal, tempop));
+                        }
                         actionResult = Clone();
                         actionResult.Slaves = actionList3;
                         return false;

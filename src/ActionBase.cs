@@ -102,7 +102,7 @@ namespace torneTec.EIF.Action
 				new OpPrio("|",		100,	true,  false),		// bitwise Or
 				
 				new OpPrio("*",		120,	true,  false),		// multiplication
-				new OpPrio("/",		140,	false, false),		// division
+				new OpPrio("/",		120,	false, false),		// division
 				
 				new OpPrio("+",		160,	true,  false),		// addition
 				new OpPrio("-",		160,	true,  false),		// subtraction        

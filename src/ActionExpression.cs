@@ -32,9 +32,11 @@ namespace torneTec.EIF.Action
 				case ActionType.assignment:
 				{
 					IList<string> OperatorValues = GetOperatorValues(Operators, Action);
+					// In a chain such as "a = b = 3" the source is the rest, "b = 3", so the value
+					// is written from right to left.
 					return new ActionAssociation<T>( 
 						GetAction(OperatorValues[0]),
-						GetAction(OperatorValues[1]));
+						GetAction((1 < Operators.Count) ? Action.Substring(Operators[0].index + 1) : OperatorValues[1]));
 				}
 				case ActionType.action:
 				case ActionType.expression:
@@ -113,7 +115,8 @@ namespace torneTec.EIF.Action
 					foreach (string v in OperatorValues)
 					{
 						// Skips "0" placeholders, which an empty statement such as ";x" produces.
-						if ("0" != v)
+						// The last value is kept, so a final literal 0 gives 0.
+						if ("0" != v || v == OperatorValues.Last())
 						{
 							result.Add(GetAction(v));
 						}

@@ -19,9 +19,9 @@ namespace torneTec.EIF.Action
             { 
                 // A "0x" prefix selects hex parsing of the rest. Anything else is parsed as a
                 // decimal integer, and a malformed literal throws at construction.
-                if ( Action.StartsWith("0x") ) 
+                if ( ValueString.StartsWith("0x") ) 
                 {
-                    Value = ValueType.New<T>(UInt64.Parse(Action.Substring(2),System.Globalization.NumberStyles.HexNumber), true, true);
+                    Value = ValueType.New<T>(UInt64.Parse(ValueString.Substring(2),System.Globalization.NumberStyles.HexNumber), true, true);
                 } 
                 else 
                 {

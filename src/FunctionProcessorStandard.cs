@@ -95,7 +95,8 @@ namespace torneTec.EIF.Action
 			long sov = (long)LowerBits64[b];
 			if (v >= 0)
 			{
-				if (v < sov)
+				// Compared unsigned, so the 64-bit mask, -1 as a long, lets every value pass.
+				if ((ulong)v < (ulong)sov)
 					return value;
 				return value.New(value, sov);
 			}
@@ -147,14 +148,14 @@ namespace torneTec.EIF.Action
 		}
 
 		/// <summary>
-		/// The bit positions may be given in either order and are swapped. Positions outside 0..64
+		/// The bit positions may be given in either order and are swapped. Positions outside 0..63
 		/// give Invalid.
 		/// </summary>
 		private ValueType GetBits(ValueType value, int bitFrom, int bitTo)
 		{
-			if (bitFrom < 0 || bitFrom > 64)
+			if (bitFrom < 0 || bitFrom > 63)
 				return ValueType.Invalid;
-			if (bitTo < 0 || bitTo > 64)
+			if (bitTo < 0 || bitTo > 63)
 				return ValueType.Invalid;
 
 			if (bitFrom > bitTo)
@@ -164,7 +165,7 @@ namespace torneTec.EIF.Action
 				bitFrom = temp;
 			}
 			// From bit 0 the mask covers bitTo + 1 bits. For example, bit(v, 0, 7) uses the mask
-			// 255. When bitTo is 64 the array index throws.
+			// 255.
 			if (bitFrom == 0)
 				return (value & LowerBits64[bitTo + 1]);
 

@@ -160,10 +160,10 @@ namespace torneTec.EIF.Action
 					this.Globals.Add(strname);
 				}
 				// An existing value is left as it is, so registering the same global again does
-				// not reset it.
-				if (!Values.ContainsKey(strname))
+				// not reset it; a value that Write created has no action and is replaced.
+				if (!Values.ContainsKey(strname) || null == Values[strname].ActionBase)
 				{
-					Values.Add(strname, new ValueObj(ValueType.Invalid, iFunctionProcessor, ActionExpression<T>.GetAction(globalValue.Value), Flags));
+					Values[strname] = new ValueObj(ValueType.Invalid, iFunctionProcessor, ActionExpression<T>.GetAction(globalValue.Value), Flags);
 					Values[strname].Reset();
 				}
 			}
@@ -250,7 +250,8 @@ namespace torneTec.EIF.Action
 					return false;
 				else
 				{
-					// A value created here has no action, so a later Reset() of it would throw.
+					// A value created here has no action; RegisterGlobals replaces it if the name
+					// becomes a global.
 					Values.Add(Name, new ValueObj(Value, Parameter.ToArray(), null, null, Flags));
 					return true;
 				}

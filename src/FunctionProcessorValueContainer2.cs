@@ -142,7 +142,7 @@ namespace torneTec.EIF.Action
                 identifier = GetIdentifier(iFunctionProcessor, new Action(identifier), flags);
             }
 
-            if (!Values.ContainsKey(identifier))
+            if (null == identifier || !Values.ContainsKey(identifier))
             {
                 value = 0;
                 return false;
@@ -166,7 +166,7 @@ namespace torneTec.EIF.Action
                 identifier = GetIdentifier(iFunctionProcessor, new Action(identifier), flags);
             }
 
-            if (!Values.ContainsKey(identifier))
+            if (null == identifier || !Values.ContainsKey(identifier))
             {
                 action = null;
                 return false;

@@ -467,8 +467,8 @@ namespace torneTec.EIF.Action
         public override bool Equals(object obj)
         {
             // Goes through operator ==, so an invalid value is not Equals to itself. A
-            // non-ValueType argument makes the cast throw InvalidCastException.
-            return (this == (ValueType)(ValueType)obj);
+            // non-ValueType argument gives false.
+            return (this == (obj as ValueType));
         }
 
         public override string ToString()

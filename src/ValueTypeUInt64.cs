@@ -258,9 +258,8 @@ namespace torneTec.EIF.Action
 
         public override bool Equals(object obj)
         {
-            // A non-null argument that is not a ValueTypeUInt64 makes this cast throw
-            // InvalidCastException.
-            return (this == (ValueTypeUInt64)obj);
+            // An argument that is not a ValueTypeUInt64 gives false.
+            return (this == (obj as ValueTypeUInt64));
         }
 
         public override string ToString()

@@ -33,6 +33,7 @@ namespace EIFTests
             Assert.Equal("9", Run("(1 + 2) * 3"));
             Assert.Equal("0", Run("1 + 2 - 3"));
             Assert.Equal("9", Run("10 - 2 + 1"));
+            Assert.Equal("8", Run("8 / 2 * 2"));
             Assert.Equal("15", Run("0xFF & 0x0F"));
             Assert.Equal("16", Run("1 << 4"));
             Assert.Equal("1", Run("3 < 4"));
@@ -47,6 +48,8 @@ namespace EIFTests
             Assert.Equal("5", Run("(1) ? 5 : 6"));
             Assert.Equal("6", Run("(0) ? 5 : 6"));
             Assert.Equal("6", Run("(0 - 1) ? 5 : 6"));
+            Assert.Equal("5", Run("1 < 2 ? 5 : 6"));
+            Assert.Equal("6", Run("(1 ? 2 : 3) + 4"));
             Assert.Equal("invalid", Run("(0) ? 5"));
             Assert.Equal("invalid", Run("(u) ? 5 : 6"));
         }
@@ -55,6 +58,7 @@ namespace EIFTests
         public void Assignments_statement_lists_computed_indexes_and_SetValue()
         {
             Assert.Equal("3", Run("a = 1; b = a + 2"));
+            Assert.Equal("3", Run("a = b = 7; a - b + 3"));
             Assert.Equal("5", Run("i = 2; a[i] = 5; a[i]"));
             Assert.Equal("4", Run("q[i + 1] = 4; q[3]"));
 
@@ -71,6 +75,8 @@ namespace EIFTests
         {
             Assert.Equal("(1  +  2) *  3", new Action("(1+2)*3").GetActionString());
             Assert.Equal("a= 1; b= 2;", new Action("a = 1; b = 2").GetActionString());
+            Assert.Equal("a= b= 3", new Action("a = b = 3").GetActionString());
+            Assert.Equal("1  - (2  +  3)", new Action("1 - (2 + 3)").GetActionString());
             Run("x = 4");
             Assert.Equal("y= 5", new Action("y = x + 1").GetActionString(Processor, Flags));
             Assert.Equal("x  +  z", new Action("x + z").GetActionString(Processor, Flags));
@@ -106,6 +112,8 @@ namespace EIFTests
             Action Action;
             Assert.True(Values.GetAction(Processor, "g", Flags, out Action));
             Assert.Equal(4L, Action.Value);
+            Assert.False(Values.GetAction(Processor, "g[u]", Flags, out Action));
+            Assert.False(Values.GetValue(Processor, "g[u]", Flags, out Value));
         }
 
         [Fact]

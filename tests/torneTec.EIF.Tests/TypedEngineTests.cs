@@ -38,6 +38,7 @@ namespace EIFTests
             Assert.Equal("9", Run("(1 + 2) * 3"));
             Assert.Equal("9", Run("10 - 2 + 1"));
             Assert.Equal("2", Run("8 / 2 / 2"));
+            Assert.Equal("8", Run("8 / 2 * 2"));
             Assert.Equal("-5", Run("-5"));
             Assert.Equal("255", Run("0xF0 | 0x0F"));
             Assert.Equal("2", Run("2 * 3 & 1"));
@@ -49,6 +50,7 @@ namespace EIFTests
             Assert.Equal("0", Run("2 != 2"));
             Assert.Equal("1", Run("4 <= 4"));
             Assert.Equal("1", Run("5 > 4"));
+            Assert.False(ActionExpression<ValueTypeUInt64>.GetAction("5").GetValue(Processor, Flags).Equals(5L));
         }
 
         [Fact]
@@ -64,6 +66,7 @@ namespace EIFTests
         public void Assignments_statement_lists_and_indexed_values_are_kept()
         {
             Assert.Equal("5", Run("x = 5"));
+            Assert.Equal("3", Run("c = d = 7; c - d + 3"));
             Assert.Equal("11", Run("x * 2 + 1"));
             Assert.Equal("7", Run("a[1] = 3; a[2] = 4; a[1] + a[2]"));
             Assert.Equal("5", Run("i = 2; a[i] = 5; a[i]"));
@@ -123,6 +126,7 @@ namespace EIFTests
         [Fact]
         public void Value_container_restores_globals_and_snapshots()
         {
+            Run("g = 9");
             Values.RegisterGlobals(Processor, new Dictionary<string, string> { { "g", "g = 4" } }, Flags);
             Assert.Equal("4", Run("g"));
             Run("g = 7; l = 1");
