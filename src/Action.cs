@@ -88,8 +88,7 @@ namespace torneTec.EIF.Action
         static Regex regexNumber = new Regex(@"^[0-9]*$", RegexOptions.Compiled);
         static Regex regexFunctionParam = new Regex(@"^ *(.*?) *\[(.*)\] *$", RegexOptions.Compiled);
         /// <summary>
-        /// These characters end an operand during scanning. ':' is absent, so the else part of a
-        /// condition is found only through the '?' handling in GetRIndex.
+        /// These characters end an operand during scanning.
         /// </summary>
         static string SeparatorDefault = "+-*/<>&|!;,=?:";
 
@@ -247,39 +246,39 @@ namespace torneTec.EIF.Action
                     
                     
                 case actionType.assignment:
-                    string asss = "";
+                    string assignments = "";
                     // Every target is followed by "=" and the value comes last, so "a = b = 3"
                     // gives "a= b= 3".
                     for (int i = 0; i < Slaves.Count; i++)
                     {
-                        asss += " " + Slaves[i].GetActionString() + ((i < Slaves.Count - 1) ? "=" : "");
+                        assignments += " " + Slaves[i].GetActionString() + ((i < Slaves.Count - 1) ? "=" : "");
                     }
-                    return asss.Trim();
+                    return assignments.Trim();
 
 
 
                 case actionType.expression:
-                    string u;
-                    string v;
+                    string opening;
+                    string closing;
                     string arg = "";
                     foreach (Action slave in Slaves)
                     {
                         if (slave.ActionType == actionType.expression)
                         {
-                            u = "(";
-                            v = ")";
+                            opening = "(";
+                            closing = ")";
                         }
                         else
                         {
-                            u = " ";
-                            v = " ";
+                            opening = " ";
+                            closing = " ";
                         }
                         // The first operand carries the operator that joins this node to its
                         // parent, which the parent writes already.
                         if (null != slave.Operator && Slaves[0] != slave)
-                            arg += " " + slave.Operator.op + " " + u + slave.GetActionString() + v;
+                            arg += " " + slave.Operator.op + " " + opening + slave.GetActionString() + closing;
                         else
-                            arg += " " + u + slave.GetActionString() + v;
+                            arg += " " + opening + slave.GetActionString() + closing;
                     }
                     return arg.Trim();
 
@@ -456,7 +455,7 @@ namespace torneTec.EIF.Action
 
         private static opPrio GetOperator(string action, int index)
         {
-            opPrio sort = null;
+            opPrio result = null;
             if (-1 == index)
             {
                 return null;
@@ -470,18 +469,18 @@ namespace torneTec.EIF.Action
                 if (action.Substring(index, op.op.Length) != op.op)
                     continue;
 
-                if (null == sort)
+                if (null == result)
                 {
-                    sort = op;
+                    result = op;
                     continue;
                 }
 
-                if (sort.op.Length < op.op.Length)
+                if (result.op.Length < op.op.Length)
                 {
-                    sort = op;
+                    result = op;
                 }
             }
-            return sort;
+            return result;
         }
 
         private static string GetRValue(string action, int idx)
@@ -507,7 +506,7 @@ namespace torneTec.EIF.Action
         /// </summary>
         private static int GetRIndex(string action, int idx, string separators, out char separator)
         {
-            bool anf = false;
+            bool allowSeparator = false;
             char curSep = ' ';
             int i = idx;
             while (-1 != i && i < action.Length)
@@ -515,7 +514,7 @@ namespace torneTec.EIF.Action
                 curSep = action[i];
                 if (separators.Contains(curSep))
                 {
-                    if (curSep != ' ' || anf)
+                    if (curSep != ' ' || allowSeparator)
                     {
                         separator = curSep;
                         return i;
@@ -523,7 +522,7 @@ namespace torneTec.EIF.Action
                 }
                 else
                 {
-                    anf = true;
+                    allowSeparator = true;
                 }
 
                 switch (curSep)
@@ -545,8 +544,7 @@ namespace torneTec.EIF.Action
                         break;
 
                     case '(':
-                        // Scans to the next ')' without counting depth. "((a))" stops at the first
-                        // ')', so nested parentheses close early.
+                        // Scans to the matching ')'; a nested '(' is skipped by the recursive call.
                         i = GetRIndex(action, i + 1, ")", out separator) + 1;
                         break;
 
@@ -571,7 +569,7 @@ namespace torneTec.EIF.Action
             if (0 < opl.Count)
             {
                 int lidx = 0;
-                int cidx = 0;
+                int length = 0;
                 opPrio lop = opl[0];
                 // The first operand takes this node's own operator, so a parenthesised
                 // subexpression keeps the operator that joined it to its parent.
@@ -584,8 +582,8 @@ namespace torneTec.EIF.Action
                 {
                     lidx = lop.index + lop.op.Length;
                     lop = opl[i];
-                    cidx = lop.index - lidx;
-                    val = ActionString.Substring(lidx, cidx).Trim();
+                    length = lop.index - lidx;
+                    val = ActionString.Substring(lidx, length).Trim();
                     if ("" != val)
                     {
                         actionList.Add(new Action(val, opl[i - 1]));
@@ -814,15 +812,13 @@ namespace torneTec.EIF.Action
                     {
                         // The chosen branch is cloned so that it carries this node's operator into
                         // the enclosing expression.
-                        processResult = Slaves[1].Clone(this).ProcessAction(functionProcessor, flags, out actionResult);
-                        return processResult;
+                        return Slaves[1].Clone(this).ProcessAction(functionProcessor, flags, out actionResult);
                     }
                     else
                     {
                         if (2 < Slaves.Count)
                         {
-                            processResult = Slaves[2].Clone(this).ProcessAction(functionProcessor, flags, out actionResult);
-                            return processResult;              
+                            return Slaves[2].Clone(this).ProcessAction(functionProcessor, flags, out actionResult);
                         }
                         else
                         {
@@ -873,7 +869,7 @@ namespace torneTec.EIF.Action
                     bool Valid = true;
                     bool ValidE = true;
                     long TempVal = 0;
-                    bool r1 = false;
+                    bool hasRun = false;
                     List<Action> actionList3 = new List<Action>();
 
                     // Operands are folded left to right and ignore priority inside one level.
@@ -885,18 +881,18 @@ namespace torneTec.EIF.Action
                         {
                             // When an operand fails, the valid run before it is stored as one
                             // folded value so the partial result keeps its order.
-                            if (r1)           //Fuer den fall das die 2 letzen aktionen gueltige ergebnisse lieferten
+                            if (hasRun)           //Fuer den fall das die 2 letzen aktionen gueltige ergebnisse lieferten
                             {
                                 actionList3.Add(new Action(TempVal,tempop));
-                                r1 = false;
+                                hasRun = false;
                             }
                             actionList3.Add(slave);
                             Valid = false;
                         }
-                        else if (!r1)
+                        else if (!hasRun)
                         {
                             TempVal = eaAct.Value;
-                            r1 = true;
+                            hasRun = true;
                             tempop = slave.Operator;
                         }
                         else
@@ -914,7 +910,7 @@ namespace torneTec.EIF.Action
                     // last failure is added as one folded value too.
                     if (0 < actionList3.Count)
                     {
-                        if (r1)
+                        if (hasRun)
                         {
                             actionList3.Add(new Action(TempVal, tempop));
                         }
