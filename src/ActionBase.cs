@@ -69,7 +69,7 @@ namespace torneTec.EIF.Action
 
 		#region statische Methoden und Variablen
 
-		// Seaprators
+		// Separators
 		private static string SeparatorDefault = "+-*/<>&|!;,=?:";
 
 
@@ -126,14 +126,14 @@ namespace torneTec.EIF.Action
 		}
 
 
-		private static Dictionary<OpPrio, Dictionary<OpPrio, IList<OpPrio>> > HigherPriorityOperators = HigherPriorityOparatorsInitialize();
+		private static Dictionary<OpPrio, Dictionary<OpPrio, IList<OpPrio>> > HigherPriorityOperators = HigherPriorityOperatorsInitialize();
 		/// <summary>
 		/// Table[a][b] holds every operator whose priority is at most a's and strictly above b's.
 		/// After a match on b, the search may only go on for looser operators. For example, with a
 		/// = ";" and b = "+" (160), it holds "/" "*" "|" "&amp;" and the rest above 160, but not
 		/// "+" or "-" themselves.
 		/// </summary>
-		private static Dictionary<OpPrio, Dictionary<OpPrio, IList<OpPrio>>> HigherPriorityOparatorsInitialize()
+		private static Dictionary<OpPrio, Dictionary<OpPrio, IList<OpPrio>>> HigherPriorityOperatorsInitialize()
 		{
 			Dictionary<OpPrio, Dictionary<OpPrio, IList<OpPrio>>> dict = new Dictionary<OpPrio,Dictionary<OpPrio, IList<OpPrio>>>();
 			
@@ -157,12 +157,12 @@ namespace torneTec.EIF.Action
 		}
 
 
-		private static Dictionary<OpPrio, IList<OpPrio>> RelatedOperators = RelatedOparatorsInitialize();
+		private static Dictionary<OpPrio, IList<OpPrio>> RelatedOperators = RelatedOperatorsInitialize();
 		/// <summary>
 		/// Maps each operator to all operators of the same priority, for example "==" to "==" and
 		/// "!=". Once the loosest level is found, only that level is collected.
 		/// </summary>
-		private static Dictionary<OpPrio, IList<OpPrio>> RelatedOparatorsInitialize()
+		private static Dictionary<OpPrio, IList<OpPrio>> RelatedOperatorsInitialize()
 		{
 			Dictionary<OpPrio, IList<OpPrio>> result = new Dictionary<OpPrio, IList<OpPrio>>();
 
@@ -179,13 +179,13 @@ namespace torneTec.EIF.Action
 		}
 
 
-		private static Dictionary<OpPrio, IList<OpPrio>> SimilarOparators = SimilarOparatorsInitialize();
+		private static Dictionary<OpPrio, IList<OpPrio>> SimilarOperators = SimilarOperatorsInitialize();
 		/// <summary>
 		/// Maps each operator to the longer operators that begin with it, for example "&lt;" to
 		/// "&lt;&lt;" and "&lt;=". A match on "&lt;" is dropped when the text really begins with
 		/// one of these.
 		/// </summary>
-		private static Dictionary<OpPrio, IList<OpPrio>> SimilarOparatorsInitialize()
+		private static Dictionary<OpPrio, IList<OpPrio>> SimilarOperatorsInitialize()
 		{
 			Dictionary<OpPrio, IList<OpPrio>> result = new Dictionary<OpPrio, IList<OpPrio>>();
 
@@ -348,7 +348,7 @@ namespace torneTec.EIF.Action
 
 			if ((0 < ops.Count) && (ops.First().op == ","))
 			{
-				foreach (string p in GetOperatorValues(ops,param))
+				foreach (string p in opVal)
 				{
 					result.Add(ActionExpression<T>.GetAction(p));
 				}
@@ -433,7 +433,7 @@ namespace torneTec.EIF.Action
 					{
 						similarOperator = opCandidate;
 						foundOperator = true;
-						foreach (OpPrio simOp in SimilarOparators[opCandidate])
+						foreach (OpPrio simOp in SimilarOperators[opCandidate])
 						{
 							if (actionTail.StartsWith(simOp.op))
 							{
