@@ -50,9 +50,7 @@ namespace torneTec.EIF.Action
 					}
 					else
 					{
-						// The operand list is parsed a second time here, and the earlier ACs
-						// result is thrown away.
-						return new ActionExpression<T>(GetActions(Operators, OperatorValues));
+						return new ActionExpression<T>(ACs);
 					}
 				}
 				case ActionType.condition:
