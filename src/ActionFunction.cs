@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace torneTec.EIF.Action
 {
@@ -15,11 +14,11 @@ namespace torneTec.EIF.Action
         /// The constructor replaces this initial list, so Parameter is whatever list the caller
         /// passed in.
         /// </summary>
-        public readonly System.Collections.Generic.IList<ActionBase<T>> Parameter = new System.Collections.Generic.List<ActionBase<T>>();
+        public readonly IList<ActionBase<T>> Parameter = new List<ActionBase<T>>();
 
         public string ActionStringShort;
 
-        internal ActionFunction(string Name, System.Collections.Generic.IList<ActionBase<T>> Parameter)
+        internal ActionFunction(string Name, IList<ActionBase<T>> Parameter)
         {
             this.Name = Name;
             this.Parameter = Parameter;
@@ -33,7 +32,7 @@ namespace torneTec.EIF.Action
         /// </summary>
         public override bool SetValue(IFunctionProcessor iFunctionProcessor, ValueType Value, Container.Container Flags)
         {
-            System.Collections.Generic.List<ValueType> ValueParameter = new System.Collections.Generic.List<ValueType>();
+            List<ValueType> ValueParameter = new List<ValueType>();
             if (0 < Parameter.Count)
             {
                 foreach (ActionBase<T> Action in Parameter)
@@ -42,14 +41,14 @@ namespace torneTec.EIF.Action
                     ValueParameter.Add(ActionValue);
                 }
             }
-            return iFunctionProcessor.Write(iFunctionProcessor, Name, ValueParameter.ToList(), Value, Flags);
+            return iFunctionProcessor.Write(iFunctionProcessor, Name, ValueParameter, Value, Flags);
         }
 
         public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
         {
             ValueType Value = ValueType.Invalid;
 
-            System.Collections.Generic.List<ValueType> ValueParameter = new System.Collections.Generic.List<ValueType>();
+            List<ValueType> ValueParameter = new List<ValueType>();
             if (0 < Parameter.Count)
             {
                 foreach (ActionBase<T> Action in Parameter)
@@ -69,15 +68,15 @@ namespace torneTec.EIF.Action
         {
             string Action = Name;
 
-            string format = "";
+            string delimiter = "";
 
             if (0 < Parameter.Count)
             {
                 Action = Action + "[";
                 foreach (ActionBase<T> ParamAction in Parameter)
                 {
-                    Action = Action + format + ParamAction.ToString();
-                    format = ", ";
+                    Action = Action + delimiter + ParamAction.ToString();
+                    delimiter = ", ";
                 }
                 Action = Action + "]";
             }

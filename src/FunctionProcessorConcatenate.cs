@@ -9,10 +9,10 @@ namespace torneTec.EIF.Action
     /// </summary>
     public class FunctionProcessorConcatenate : FunctionProcessorBase
     {
-        protected System.Collections.Generic.IEnumerable<IFunctionProcessor> iFunctionProcessorList;
-        protected System.Collections.Generic.Dictionary<string, IFunctionProcessor> iFunctionProcessorReference = new System.Collections.Generic.Dictionary<string, IFunctionProcessor>();
+        protected IEnumerable<IFunctionProcessor> iFunctionProcessorList;
+        protected Dictionary<string, IFunctionProcessor> iFunctionProcessorReference = new Dictionary<string, IFunctionProcessor>();
 
-        public FunctionProcessorConcatenate(System.Collections.Generic.IEnumerable<IFunctionProcessor> IFunctionProcessorList)
+        public FunctionProcessorConcatenate(IEnumerable<IFunctionProcessor> IFunctionProcessorList)
         {
             iFunctionProcessorList = IFunctionProcessorList;
         }
@@ -20,7 +20,7 @@ namespace torneTec.EIF.Action
         public FunctionProcessorConcatenate(params IFunctionProcessor[] IFunctionProcessorList)
         {
             // Null entries are dropped here. The enumerable constructor keeps its list as given.
-            System.Collections.Generic.List<IFunctionProcessor> FunctionProcessorList = new System.Collections.Generic.List<IFunctionProcessor>();
+            List<IFunctionProcessor> FunctionProcessorList = new List<IFunctionProcessor>();
             foreach( IFunctionProcessor iFunctionProcessor in IFunctionProcessorList )
             {
                 if (null != iFunctionProcessor)
@@ -31,7 +31,7 @@ namespace torneTec.EIF.Action
             this.iFunctionProcessorList = FunctionProcessorList;
         }
 
-        public override bool Write(IFunctionProcessor iFunctionProcessor, string Name, System.Collections.Generic.IList<ValueType> Parameter, ValueType Value, Container.Container Flags)
+        public override bool Write(IFunctionProcessor iFunctionProcessor, string Name, IList<ValueType> Parameter, ValueType Value, Container.Container Flags)
         {
             if (true == iFunctionProcessorReference.ContainsKey(Name))
             {
@@ -53,7 +53,7 @@ namespace torneTec.EIF.Action
             return false;
         }
 
-        public override bool Read(IFunctionProcessor iFunctionProcessor, string Name, System.Collections.Generic.IList<ValueType> Parameter, out ValueType Value, Container.Container Flags)
+        public override bool Read(IFunctionProcessor iFunctionProcessor, string Name, IList<ValueType> Parameter, out ValueType Value, Container.Container Flags)
         {
             if (true == iFunctionProcessorReference.ContainsKey(Name))
             {
