@@ -123,8 +123,8 @@ namespace torneTec.EIF.Action
 		/// </summary>
 		private static ValueType GetReverseOrder(ValueType value, ValueType bit)
 		{
-			ValueType retVal = value.New(value, (int)0);
-			ValueType mask = value.New(value, (int)1);
+			ValueType retVal = value.New(value, 0);
+			ValueType mask = value.New(value, 1);
 
 			while (bit > 0)
 			{
@@ -186,8 +186,8 @@ namespace torneTec.EIF.Action
 		}
 
 		/// <summary>
-		/// Treats the top one of noofbits bits as the sign. For example, with 8 bits, t = 127 and
-		/// vz = 128, so 0x80 becomes -128.
+		/// Treats the top one of noofbits bits as the sign. For example, with 8 bits, lowBits = 127
+		/// and signBit = 128, so 0x80 becomes -128.
 		/// </summary>
 		private ValueType SignExtend(ValueType value, int noofbits)
 		{
@@ -196,16 +196,16 @@ namespace torneTec.EIF.Action
 			if (noofbits < 2 || noofbits > 64)
 				return ValueType.Invalid;
 
-			ulong t = LowerBits64[noofbits - 1];
-			ulong vz = t + 1ul;
+			ulong lowBits = LowerBits64[noofbits - 1];
+			ulong signBit = lowBits + 1ul;
 
-			if ((ulong)(value & vz) == 0ul)
-				return value & t;
+			if ((ulong)(value & signBit) == 0ul)
+				return value & lowBits;
 
-			long extend = ~((long)t);
+			long extend = ~((long)lowBits);
 
 			// The low bits are kept and every higher bit is set to 1.
-			return value.New(value, (long)((ulong)(value & t)) | extend);
+			return value.New(value, (long)((ulong)(value & lowBits)) | extend);
 		}
 
 		private bool GetRange(IFunctionProcessor iFunctionProcessor, IList<ValueType> Parameter, out ValueType Value, Container.Container Flags)
