@@ -49,9 +49,7 @@ namespace torneTec.EIF.Action
                 return false;
             }
 
-            long Value = GetReverseOrder(value, bit);
-
-            expression = new Action(Value);
+            expression = new Action(GetReverseOrder(value, bit));
             return true;
         }
 
@@ -106,9 +104,7 @@ namespace torneTec.EIF.Action
                 return false;
             }
 
-            long Value = GetBits(value, Bit_From, Bit_To);
-
-            expression = new Action(Value);
+            expression = new Action(GetBits(value, Bit_From, Bit_To));
             return true;
         }
 
@@ -175,9 +171,7 @@ namespace torneTec.EIF.Action
                 return false;
             }
 
-            long Value = SignExtend(value, (uint)bit);
-
-            expression = new Action(Value);
+            expression = new Action(SignExtend(value, (uint)bit));
             return true;
         }
 
@@ -198,8 +192,7 @@ namespace torneTec.EIF.Action
             else
             {
                 // A set sign bit fills all bits from it upward with ones.
-                long result = (-1L & ~Mask) | (value & Mask);
-                return result;
+                return (-1L & ~Mask) | (value & Mask);
             }
         }
 
@@ -239,9 +232,7 @@ namespace torneTec.EIF.Action
                 return false;
             }
 
-            long Value = Range(value, min, max);
-
-            expression = new Action(Value);
+            expression = new Action(Range(value, min, max));
             return true;
         }
 
