@@ -155,7 +155,7 @@ namespace torneTec.EIF.Action
                 return false;
             }
 
-            value = Values[identifier].Get().GetValue(iFunctionProcessor, flags, out isValueKnown);
+            value = action.GetValue(iFunctionProcessor, flags, out isValueKnown);
             return isValueKnown;           
         }
 
@@ -195,10 +195,10 @@ namespace torneTec.EIF.Action
             // A bare function declares a global with no value. An existing entry keeps its value.
             if (Action.actionType.function == action.ActionType)
             {
-                string identifier2 = GetIdentifier(iFunctionProcessor, action, flags);
-                if (!Values.ContainsKey(identifier2))
+                string identifier = GetIdentifier(iFunctionProcessor, action, flags);
+                if (!Values.ContainsKey(identifier))
                 {
-                    Values.Add(identifier2, new ValueObj(null, null, false, true));
+                    Values.Add(identifier, new ValueObj(null, null, false, true));
                 }
                 return true;
             }
@@ -247,24 +247,22 @@ namespace torneTec.EIF.Action
                 return false;
             }
 
-            Action expressionContent = expression;
-
             if (!Values.ContainsKey(identifier))
             {
                 if (!CreateUnknownValues)
                 {
                     return false;
                 }
-                Values.Add(identifier, new ValueObj(expressionContent, null, false, false));
+                Values.Add(identifier, new ValueObj(expression, null, false, false));
             }
             else
             {
-                Values[identifier].Set(expressionContent);
+                Values[identifier].Set(expression);
             }
 
             // Storing null clears the slot and reports failure, even though the store itself took
             // place.
-            if( null == expressionContent )
+            if( null == expression )
             {
                 return false;
             }
