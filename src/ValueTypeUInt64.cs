@@ -19,10 +19,10 @@ namespace torneTec.EIF.Action
         /// Values made directly from a number are valid and constant.
         /// </summary>
         public ValueTypeUInt64(UInt64 Value) : base(true, true) { Value_ = (Int64)Value; }
-        public ValueTypeUInt64(Int64 Value) : base(true, true) { Value_ = (Int64)Value; }
+        public ValueTypeUInt64(Int64 Value) : base(true, true) { Value_ = Value; }
         public ValueTypeUInt64(UInt64 Value, bool isValid, bool isConstant) : base(isValid, isConstant) { Value_ = (Int64)Value; }
         public ValueTypeUInt64(Int64 Value, bool isValid, bool isConstant): base(isValid, isConstant) { Value_ = Value; }
-        public ValueTypeUInt64(ValueTypeUInt64 Value) : base((ValueType)Value) { Value_ = Value.Value_; }
+        public ValueTypeUInt64(ValueTypeUInt64 Value) : base(Value) { Value_ = Value.Value_; }
         /// <summary>
         /// These constructors copy the flags from one source operand. They serve unary and shift
         /// results and the single-operand BitAnd overrides.
@@ -239,7 +239,7 @@ namespace torneTec.EIF.Action
         // typecast
 
         protected override ulong ToUInt64(ValueType Value) { return (UInt64)((ValueTypeUInt64)Value).Value; }
-        protected override long ToInt64(ValueType Value) { return (Int64)((ValueTypeUInt64)Value).Value; }
+        protected override long ToInt64(ValueType Value) { return ((ValueTypeUInt64)Value).Value; }
         protected override uint ToUInt32(ValueType Value) { return (UInt32)((ValueTypeUInt64)Value).Value; }
         protected override int ToInt32(ValueType Value) { return (Int32)((ValueTypeUInt64)Value).Value; }
         protected override ushort ToUInt16(ValueType Value) { return (UInt16)((ValueTypeUInt64)Value).Value; }
