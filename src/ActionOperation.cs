@@ -2,285 +2,199 @@ using System;
 
 namespace torneTec.EIF.Action
 {
-    /// <summary>
-    /// Product of two sub-expressions. A result that is both valid and constant is cached on the
-    /// node after the first evaluation, and later calls skip both operands.
-    /// </summary>
-    public class ActionOperationMul<T> : ActionBase<T> where T : ValueType
-    {
-        ActionBase<T> Expression1;
-        ActionBase<T> Expression2;
-        ValueType Value;
+	public class ActionOperation<T> : ActionBase<T> where T : ValueType
+	{
+		private OpPrio Operator;
+		private ActionBase<T> Expression1;
+		private ActionBase<T> Expression2;
+		private ValueType Value;
 
-        public ActionOperationMul(ActionBase<T> Expression1, ActionBase<T> Expression2)
-        {
-            this.Expression1 = Expression1;
-            this.Expression2 = Expression2;
-        }
+		public ActionOperation(ActionBase<T> Expression1, OpPrio Operator, ActionBase<T> Expression2)
+		{
+			this.Operator = Operator;
+			this.Expression1 = Expression1;
+			this.Expression2 = Expression2;
+		}
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
-        {
-            // Once cached, the operands are never evaluated again, so any side effects they have,
-            // such as function reads, happen only on the first call.
-            if (null != this.Value)
-            {
-                return this.Value;
-            }
-            ValueType Value1 = Expression1.GetValue(iFunctionProcessor,Flags);
-            ValueType Value2 = Expression2.GetValue(iFunctionProcessor,Flags);
+		#region GetValue
 
-            // The product is computed by ValueType's own operator, so validity and constness
-            // propagate through it rather than through this class.
-            ValueType Value = Value1*Value2;
+		/// <summary>
+		/// The cached result is kept only when it is valid and constant. Later calls then skip
+		/// evaluating both subtrees.
+		/// </summary>
+		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
+		{
+			if (null != Value)
+				return this.Value;
 
-            // Only valid constant results are cached. Anything that depends on a function read is
-            // recomputed on every call.
-            if (Value.ValueValid && Value.IsConstant)
-            {
-                this.Value = Value;
-            }
+			ValueType val1 = Expression1.GetValue(iFunctionProcessor, Flags);
+			ValueType val2 = Expression2.GetValue(iFunctionProcessor, Flags);
 
-            return Value;
-        }
+			ValueType val = ComputeAction(val1, val2, this.Operator);
 
-        /// <summary>
-        /// The unformatted form has no spaces around the operator, while the formatted form below
-        /// does.
-        /// </summary>
-        public override string ToString()
-        {
-            string Action = "";
-            Action += Expression1.ToString();
-            Action += "*";
-            Action += Expression2.ToString();
-            return Action;
-        }
+			if (val.ValueValid && val.IsConstant)
+				this.Value = val;
 
-        public override string ToString(string format)
-        {
-            string Action = "";
-            Action += Expression1.ToString(format);
-            Action += " * ";
-            Action += Expression2.ToString(format);
-            return Action;
-        }
-    }
+			return val;
+		}
 
-    /// <summary>
-    /// Quotient of two sub-expressions, with the same caching rule as the product: a valid constant
-    /// result is stored and reused.
-    /// </summary>
-    public class ActionOperationDiv<T> : ActionBase<T> where T : ValueType
-    {
-        ActionBase<T> Expression1;
-        ActionBase<T> Expression2;
-        ValueType Value;
+		#endregion
 
-        public ActionOperationDiv(ActionBase<T> Expression1, ActionBase<T> Expression2)
-        {
-            this.Expression1 = Expression1;
-            this.Expression2 = Expression2;
-        }
+		#region ComputeAction
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
-        {
-            if (null != this.Value)
-            {
-                return this.Value;
-            }
-            ValueType Value1 = Expression1.GetValue(iFunctionProcessor, Flags);
-            ValueType Value2 = Expression2.GetValue(iFunctionProcessor, Flags);
+		private ValueType ComputeAction(ValueType a, ValueType b, OpPrio op)
+		{
+			switch (op.op)
+			{
+				case "+":	return a + b;
+				case "-":	return a - b;
+				case "*":	return a * b;
+				case "/":	return a / b;
+				case "&":	return a & b;
+				case "|":	return a | b;
+				// When the shift amount converts to false, the result is that amount (b) rather
+				// than a.
+				case "<<":	return ((bool)b) ? a << (int) b	: b;
+				case ">>":	return ((bool)b) ? a >> (int) b	: b;
 
-            // Division by zero, and how validity is carried, are handled by ValueType's operator
-            // and not here.
-            ValueType Value = Value1 / Value2;
+				// Comparisons produce 1 or 0 through a.New, built from both operands.
+				case "<":	return (a < b)  ? a.New(a, b, 1L) : a.New(a, b, 0L);
+				case ">":	return (a > b) ? a.New(a, b, 1L) : a.New(a, b, 0L);  
+				case "<=":	return (a <= b) ? a.New(a, b, 1L) : a.New(a, b, 0L);
+				case ">=":	return (a >= b) ? a.New(a, b, 1L) : a.New(a, b, 0L);
+				case "==":	return (a == b) ? a.New(a, b, 1L) : a.New(a, b, 0L);
+				case "!=":	return (a != b) ? a.New(a, b, 1L) : a.New(a, b, 0L);
+				// An operator with no case here yields a.New(0L, false, false).
+				default:    return a.New(0L, false, false);
+			}
+		}
 
-            if (Value.ValueValid && Value.IsConstant)
-            {
-                this.Value = Value;
-            }
+		#endregion
 
-            return Value;
-        }
+		public override string ToString()
+		{
+			String output = "";
+			output += Expression1.ToString();
+			output += " " + Operator.op + " ";
+			output += Expression2.ToString();
+			return output;
+		}
 
-        public override string ToString()
-        {
-            string Action = "";
-            Action += Expression1.ToString();
-            Action += "/";
-            Action += Expression2.ToString();
-            return Action;
-        }
+		public override string ToString(string format)
+		{
+			String output = "";
+			output += Expression1.ToString(format);
+			output += " " + Operator.op + " ";
+			output += Expression2.ToString(format);
+			return output;
+		}
+	}
 
-        public override string ToString(string format)
-        {
-            string Action = "";
-            Action += Expression1.ToString(format);
-            Action += " / ";
-            Action += Expression2.ToString(format);
-            return Action;
-        }
-    }
+	public class ActionOperationAdd<T> : ActionBase<T> where T : ValueType
+	{
+		private ActionBase<T> Expression1;
+		private ActionBase<T> Expression2;
+		private ValueType Value;
 
-    /// <summary>
-    /// Remainder of two sub-expressions. A valid constant result is cached on the node.
-    /// </summary>
-    public class ActionOperationMod<T> : ActionBase<T> where T : ValueType
-    {
-        ActionBase<T> Expression1;
-        ActionBase<T> Expression2;
-        ValueType Value;
+		public ActionOperationAdd(ActionBase<T> Expression1, ActionBase<T> Expression2)
+		{
+			this.Expression1 = Expression1;
+			this.Expression2 = Expression2;
+		}
 
-        public ActionOperationMod(ActionBase<T> Expression1, ActionBase<T> Expression2)
-        {
-            this.Expression1 = Expression1;
-            this.Expression2 = Expression2;
-        }
+		#region GetValue
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
-        {
-            if (null != this.Value)
-            {
-                return this.Value;
-            }
-            ValueType Value1 = Expression1.GetValue(iFunctionProcessor, Flags);
-            ValueType Value2 = Expression2.GetValue(iFunctionProcessor, Flags);
+		/// <summary>
+		/// Same caching rule as ActionOperation: only a valid constant sum is stored.
+		/// </summary>
+		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
+		{
+			if (null != Value)
+				return this.Value;
 
-            ValueType Value = Value1 % Value2;
+			ValueType val1 = Expression1.GetValue(iFunctionProcessor, Flags);
+			ValueType val2 = Expression2.GetValue(iFunctionProcessor, Flags);
 
-            if (Value.ValueValid && Value.IsConstant)
-            {
-                this.Value = Value;
-            }
+			ValueType val = val1 + val2;
 
-            return Value;
-        }
+			if (val.ValueValid && val.IsConstant)
+				this.Value = val;
 
-        /// <summary>
-        /// Unlike Mul and Div, both forms put spaces around the operator.
-        /// </summary>
-        public override string ToString()
-        {
-            string Action = "";
-            Action += Expression1.ToString();
-            Action += " % ";
-            Action += Expression2.ToString();
-            return Action;
-        }
+			return val;
+		}
 
-        public override string ToString(string format)
-        {
-            string Action = "";
-            Action += Expression1.ToString(format);
-            Action += " % ";
-            Action += Expression2.ToString(format);
-            return Action;
-        }
-    }
+		#endregion
 
-    /// <summary>
-    /// Bitwise AND of two sub-expressions. A valid constant result is cached on the node.
-    /// </summary>
-    public class ActionOperationAnd<T> : ActionBase<T> where T : ValueType
-    {
-        ActionBase<T> Expression1;
-        ActionBase<T> Expression2;
-        ValueType Value;
+		public override string ToString()
+		{
+			String output = "";
+			output += Expression1.ToString();
+			output += " + ";
+			output += Expression2.ToString();
+			return output;
+		}
 
-        public ActionOperationAnd(ActionBase<T> Expression1, ActionBase<T> Expression2)
-        {
-            this.Expression1 = Expression1;
-            this.Expression2 = Expression2;
-        }
+		public override string ToString(string format)
+		{
+			String output = "";
+			output += Expression1.ToString(format);
+			output += " + ";
+			output += Expression2.ToString(format);
+			return output;
+		}
+	}
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
-        {
-            if (null != this.Value)
-            {
-                return this.Value;
-            }
-            ValueType Value1 = Expression1.GetValue(iFunctionProcessor, Flags);
-            ValueType Value2 = Expression2.GetValue(iFunctionProcessor, Flags);
+	public class ActionOperationSub<T> : ActionBase<T> where T : ValueType
+	{
+		private ActionBase<T> Expression1;
+		private ActionBase<T> Expression2;
+		private ValueType Value;
 
-            ValueType Value = Value1 & Value2;
+		public ActionOperationSub(ActionBase<T> Expression1, ActionBase<T> Expression2)
+		{
+			this.Expression1 = Expression1;
+			this.Expression2 = Expression2;
+		}
 
-            if (Value.ValueValid && Value.IsConstant)
-            {
-                this.Value = Value;
-            }
+		#region GetValue
 
-            return Value;
-        }
+		/// <summary>
+		/// Same caching rule as ActionOperation: only a valid constant difference is stored.
+		/// </summary>
+		public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
+		{
+			if (null != this.Value)
+				return this.Value;
 
-        public override string ToString()
-        {
-            string Action = "";
-            Action += Expression1.ToString();
-            Action += " & ";
-            Action += Expression2.ToString();
-            return Action;
-        }
+			ValueType val1 = Expression1.GetValue(iFunctionProcessor, Flags);
+			ValueType val2 = Expression2.GetValue(iFunctionProcessor, Flags);
 
-        public override string ToString(string format)
-        {
-            string Action = "";
-            Action += Expression1.ToString(format);
-            Action += " & ";
-            Action += Expression2.ToString(format);
-            return Action;
-        }
-    }
+			ValueType val = val1 - val2;
 
-    /// <summary>
-    /// Bitwise OR of two sub-expressions. A valid constant result is cached on the node.
-    /// </summary>
-    public class ActionOperationOr<T> : ActionBase<T> where T : ValueType
-    {
-        ActionBase<T> Expression1;
-        ActionBase<T> Expression2;
-        ValueType Value;
+			if (val.ValueValid && val.IsConstant)
+				this.Value = val;
 
-        public ActionOperationOr(ActionBase<T> Expression1, ActionBase<T> Expression2)
-        {
-            this.Expression1 = Expression1;
-            this.Expression2 = Expression2;
-        }
+			return val;
+		}
 
-        public override ValueType GetValue(IFunctionProcessor iFunctionProcessor, Container.Container Flags)
-        {
-            if (null != this.Value)
-            {
-                return this.Value;
-            }
-            ValueType Value1 = Expression1.GetValue(iFunctionProcessor, Flags);
-            ValueType Value2 = Expression2.GetValue(iFunctionProcessor, Flags);
+		#endregion
 
-            ValueType Value = Value1 | Value2;
+		public override string ToString()
+		{
+			String output = "";
+			output += Expression1.ToString();
+			output += " - ";
+			output += Expression2.ToString();
+			return output;
+		}
 
-            if (Value.ValueValid && Value.IsConstant)
-            {
-                this.Value = Value;
-            }
-
-            return Value;
-        }
-
-        public override string ToString()
-        {
-            string Action = "";
-            Action += Expression1.ToString();
-            Action += " | ";
-            Action += Expression2.ToString();
-            return Action;
-        }
-
-        public override string ToString(string format)
-        {
-            string Action = "";
-            Action += Expression1.ToString(format);
-            Action += " | ";
-            Action += Expression2.ToString(format);
-            return Action;
-        }
-    }
+		public override string ToString(string format)
+		{
+			String output = "";
+			output += Expression1.ToString(format);
+			output += " - ";
+			output += Expression2.ToString(format);
+			return output;
+		}
+	}
 }
